@@ -52,6 +52,10 @@ public abstract partial class DataAccessorDbContext
         return (IDataQuery<T, U>)val;
     }
 
+    private DbSetDataQuery<T, U> DbSetDataQuery<T, U>(string typeName)
+        where T : class, IEntity<U>
+        => new(GetIQueryable<T>(typeName), Add, AddRange, Update, UpdateRange, Remove, RemoveRange, AddAsync);
+
     protected virtual IQueryable<T> GetIQueryable<T>(string typeName)
     {
         var type = typeof(T);

@@ -16,6 +16,18 @@ namespace Melrinix.X.Common.Infrastructure.EFCoreAdapter
             Database.Migrate();
         }
 
+        /// <summary>
+        /// Gives the entity set property of this context whose elements fit <typeparamref name="T"/>,
+        /// for a type that Set cannot give, such as an interface that the entities implement.
+        /// </summary>
+        protected IQueryable<T> GetIQuerableManually<T>(string typeName)
+        {
+            var property = GetType().GetProperties()
+                .FirstOrDefault(x => typeof(IQueryable<T>).IsAssignableFrom(x.PropertyType));
+            return property?.GetValue(this) as IQueryable<T>
+                ?? throw new InvalidOperationException($"No entity set of this context fits {typeName}.");
+        }
+
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
         {
             base.OnConfiguring(optionsBuilder);

@@ -82,6 +82,10 @@ namespace Melrinix.X.Common.Infrastructure.EFCoreAdapter {
         }
 
         protected abstract IQueryable<T> GetIQueryable<T>(string typeName);
+
+        private DbSetDataQuery<T, U> DbSetDataQuery<T, U>(string typeName)
+            where T : class, IEntity<U>
+            => new(GetIQueryable<T>(typeName), Add, AddRange, Update, UpdateRange, Remove, RemoveRange, AddAsync);
     }
 
 

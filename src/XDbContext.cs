@@ -10,7 +10,7 @@ namespace Melrinix.X.Common.Infrastructure.EFCoreAdapter;
 /// <summary>
 /// A base implementation of <see cref="DbContext"/>.
 /// </summary>
-public abstract class XDbContext : DbContext
+public abstract class XDbContext : Microsoft.EntityFrameworkCore.DbContext
 {
     /// <summary>
     /// Initializes a new instance of the <see cref="XDbContext"/> class.

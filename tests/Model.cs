@@ -122,4 +122,20 @@ public static class TestDb
         context.Database.EnsureCreated();
         return context;
     }
+
+    /// <summary>
+    /// A new shop with items b, d, a and c, added in that order; c and d are large, and all but a
+    /// have a tag that is their name in upper case.
+    /// </summary>
+    public static Shop Seeded()
+    {
+        var db = Fresh<Shop>();
+        Item[] items = [new() { Name = "b" }, new() { Name = "d", Size = Size.Large }, new() { Name = "a" }, new() { Name = "c", Size = Size.Large }];
+        db.AddRange(items);
+        db.SaveChanges();
+        db.AddRange(items.Where(x => x.Name != "a").Select(x => new Tag { ItemId = x.Id, Label = x.Name.ToUpperInvariant() }));
+        db.SaveChanges();
+        db.ChangeTracker.Clear();
+        return db;
+    }
 }

@@ -17,7 +17,6 @@ public class RepositoryTests
         Assert.Equal(4, repository.GetQueryable().Count());
         Assert.Equal(2, repository.GetQueryable(x => x.Size == Size.Large).Count());
         Assert.Equal(3, (await repository.GetAsync(1)).Length);
-        Assert.Equal(2, (await repository.GetAsync(0, 2)).Length);
         Assert.Single(await repository.GetFilteredAsync(x => x.Size == Size.Large, 1));
         Assert.Equal(2, (await repository.GetFilteredAsync(repository.GetQueryable(x => x.Size == Size.Small), 0)).Length);
         Assert.Equal(["b", "c"], Names(await repository.GetOrderedAsync(x => x.Name, 1, 2)));

@@ -123,6 +123,8 @@ public static class TestDb
         return context;
     }
 
+    public static string[] Names(IEnumerable<Item> items) => items.Select(x => x.Name).ToArray();
+
     /// <summary>
     /// A new shop with items b, d, a and c, added in that order; c and d are large, and all but a
     /// have a tag that is their name in upper case.

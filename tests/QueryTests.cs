@@ -1,3 +1,5 @@
+using static Melrinix.X.Common.Infrastructure.EFCoreAdapter.Tests.TestDb;
+
 namespace Melrinix.X.Common.Infrastructure.EFCoreAdapter.Tests;
 
 /// <summary>
@@ -23,8 +25,6 @@ public class NameQuery : Core.DTOs.Queries.GetQuery<Item>
 
 public class QueryTests
 {
-    static string[] Names(IEnumerable<Item> items) => items.Select(x => x.Name).ToArray();
-
     [Fact]
     public async Task GetSkippedAsync_pages_by_offset_and_limit_by_a_query_object_and_by_a_modifier()
     {

@@ -1,14 +1,13 @@
 using Melrinix.X.Common.Core.Repositories;
 using Melrinix.X.Common.Infrastructure.EFCoreAdapter.Repositories;
 using Microsoft.EntityFrameworkCore;
+using static Melrinix.X.Common.Infrastructure.EFCoreAdapter.Tests.TestDb;
 using URepository = Melrinix.X.Common.Infrastructure.Repositories;
 
 namespace Melrinix.X.Common.Infrastructure.EFCoreAdapter.Tests;
 
 public class RepositoryTests
 {
-    static string[] Names(IEnumerable<Item> items) => items.Select(x => x.Name).ToArray();
-
     [Fact]
     public async Task RRepository_reads_pages_filtered_ordered_and_as_fields()
     {

@@ -41,9 +41,8 @@ namespace Melrinix.X.Common.Infrastructure.EFCoreAdapter
         {
             base.OnModelCreating(modelBuilder);
 
-            // Configurations come from the assembly calling this method, which is normally the
-            // framework, not necessarily the derived context's assembly.
-            modelBuilder.ApplyConfigurationsFromAssembly(Assembly.GetCallingAssembly());
+            // Configurations come from the derived context's assembly.
+            modelBuilder.ApplyConfigurationsFromAssembly(GetType().Assembly);
 
             // Runs after explicit configurations so that limits they set are kept and only unset
             // ones get defaults.

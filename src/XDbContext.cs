@@ -8,7 +8,7 @@ using Melrinix.X.Common.Core.Entities;
 namespace Melrinix.X.Common.Infrastructure.EFCoreAdapter;
 
 /// <summary>
-/// A base implementation of <see cref="DbContext"/>.
+/// A base implementation of <see cref="Microsoft.EntityFrameworkCore.DbContext"/>.
 /// </summary>
 public abstract class XDbContext : Microsoft.EntityFrameworkCore.DbContext
 {
@@ -58,10 +58,8 @@ public abstract class XDbContext : Microsoft.EntityFrameworkCore.DbContext
     protected virtual void ApplyConfigs(ModelBuilder modelBuilder)
     {
         modelBuilder.ApplyConfigurationsFromAssembly(Assembly.GetExecutingAssembly());
-        // GetCallingAssembly is the assembly of the method that called ApplyConfigs; when a
-        // derived context overrides and calls base, that is the derived context's assembly, not
-        // necessarily the application's.
-        modelBuilder.ApplyConfigurationsFromAssembly(Assembly.GetCallingAssembly());
+        // The derived context's assembly is the assembly of the project using this package.
+        modelBuilder.ApplyConfigurationsFromAssembly(GetType().Assembly);
     }
 
     /// <summary>

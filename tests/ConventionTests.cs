@@ -54,6 +54,17 @@ public class ConventionTests
     }
 
     [Fact]
+    public void Both_base_contexts_apply_the_configurations_of_the_derived_contexts_assembly()
+    {
+        Microsoft.EntityFrameworkCore.DbContext[] contexts = [TestDb.Open<Shop>(), TestDb.Open<Store>()];
+        foreach (var db in contexts)
+        {
+            using (db)
+                Assert.Equal(50, db.Model.FindEntityType(typeof(Shelf))?.FindProperty(nameof(Shelf.Note))!.GetMaxLength());
+        }
+    }
+
+    [Fact]
     public void Snake_case_contexts_name_tables_and_columns_in_snake_case()
     {
         Microsoft.EntityFrameworkCore.DbContext[] contexts = [TestDb.Fresh<SnakeShop>(), TestDb.Fresh<SnakeStore>()];

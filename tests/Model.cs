@@ -41,6 +41,21 @@ public class Tag : IEntity<long>
     public string Label { get; set; } = "";
 }
 
+/// <summary>
+/// Configured only by <see cref="ShelfConfig"/>, which every context of this assembly applies.
+/// </summary>
+public class Shelf
+{
+    public int Id { get; set; }
+    public string Note { get; set; } = "";
+}
+
+public class ShelfConfig : IEntityTypeConfiguration<Shelf>
+{
+    public void Configure(Microsoft.EntityFrameworkCore.Metadata.Builders.EntityTypeBuilder<Shelf> builder)
+        => builder.Property(x => x.Note).HasMaxLength(50);
+}
+
 public class Shop(DbContextOptions options) : XDbContext(options)
 {
     public DbSet<Item> Items => Set<Item>();

@@ -152,9 +152,10 @@ where TEntity : class, IEntity<TEntityId>
 
     public virtual async Task AddRangeAsync(IEnumerable<TEntity> ts)
     {
-        // Starts AddAsync for every item and completes when all of them finish. An empty sequence
-        // completes at once.
-        await Task.WhenAll(ts.Select(t => AddAsync(t))).ConfigureAwait(false);
+        // Adds the items one after another, as the context allows only one operation at a time.
+        // An empty sequence completes at once.
+        foreach (TEntity t in ts)
+            await AddAsync(t).ConfigureAwait(false);
     }
 
     public virtual Task UpdateAsync(TEntity t)

@@ -89,6 +89,15 @@ public class DataAccessorTests
         await ReadAndChange(db, ((IDbContext)db).GetDbSetDataQuery<Item, int>());
     }
 
+    [Fact]
+    public async Task AddRangeAsync_adds_entities_whose_ids_an_async_generator_reads_through_the_context()
+    {
+        using var db = TestDb.Fresh<SequencedStore>();
+        await ((IDbContext)db).GetDbSetDataQuery<Item, int>().AddRangeAsync([new Item { Name = "a" }, new Item { Name = "b" }]);
+        db.SaveChanges();
+        Assert.Equal([1, 2], db.Set<Item>().OrderBy(x => x.Name).Select(x => x.Id));
+    }
+
     static async Task ReadAndChange(Microsoft.EntityFrameworkCore.DbContext db, DbSetDataQuery<Item, int> query)
     {
         query.AddRange([new Item { Name = "c" }]);

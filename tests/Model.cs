@@ -1,8 +1,10 @@
 using System.ComponentModel.DataAnnotations;
 using Melrinix.X.Common.Core.Entities;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.ValueGeneration;
 using Npgsql;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -101,6 +103,32 @@ public class CreateItems : Migration
 public class AccessorStore(DbContextOptions options) : DataAccessorDbContext(options)
 {
     public DbSet<Item> Items => Set<Item>();
+}
+
+/// <summary>
+/// Takes item ids from a sequence, which <see cref="ItemIds"/> reads through the context, slowly
+/// enough that each read waits for the server.
+/// </summary>
+public class SequencedStore(DbContextOptions options) : DataAccessorDbContext(options)
+{
+    protected override void OnModelCreating(ModelBuilder modelBuilder)
+    {
+        base.OnModelCreating(modelBuilder);
+        modelBuilder.HasSequence<int>("item_ids");
+        modelBuilder.Entity<Item>().Property(x => x.Id).HasValueGenerator<ItemIds>();
+    }
+}
+
+public class ItemIds : ValueGenerator<int>
+{
+    const string NextId = "SELECT nextval('item_ids')::int AS \"Value\" FROM pg_sleep(0.05)";
+
+    public override bool GeneratesTemporaryValues => false;
+
+    public override int Next(EntityEntry entry) => entry.Context.Database.SqlQueryRaw<int>(NextId).AsEnumerable().Single();
+
+    public override async ValueTask<int> NextAsync(EntityEntry entry, CancellationToken cancellationToken = default)
+        => (await entry.Context.Database.SqlQueryRaw<int>(NextId).ToListAsync(cancellationToken)).Single();
 }
 
 public class AccessorSnakeStore(DbContextOptions options) : DataAccessorSnakeCaseDbContext(options)

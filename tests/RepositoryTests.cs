@@ -15,16 +15,18 @@ public class RepositoryTests
         var repository = new RRepository<Item>(db);
         Assert.Equal(4, repository.GetQueryable().Count());
         Assert.Equal(2, repository.GetQueryable(x => x.Size == Size.Large).Count());
-        Assert.Equal(3, (await repository.GetAsync(1)).Length);
-        Assert.Single(await repository.GetFilteredAsync(x => x.Size == Size.Large, 1));
-        Assert.Equal(2, (await repository.GetFilteredAsync(repository.GetQueryable(x => x.Size == Size.Small), 0)).Length);
+        // Updated rows move to the end of the table, so only paging in id order reads b, d, a, c.
+        db.Items.Where(x => x.Name == "b" || x.Name == "d").ExecuteUpdate(s => s.SetProperty(x => x.Code, "x"));
+        Assert.Equal(["d", "a", "c"], Names(await repository.GetAsync(1)));
+        Assert.Equal(["c"], Names(await repository.GetFilteredAsync(x => x.Size == Size.Large, 1)));
+        Assert.Equal(["b", "a"], Names(await repository.GetFilteredAsync(repository.GetQueryable(x => x.Size == Size.Small), 0)));
         Assert.Equal(["b", "c"], Names(await repository.GetOrderedAsync(x => x.Name, 1, 2)));
         Assert.Equal(["c", "b"], Names(await repository.GetOrderedDescendinglyAsync(x => x.Name, 1, 2)));
         Assert.Equal(["d"], Names(await repository.GetFilteredAndOrderedAsync(x => x.Size == Size.Large, x => x.Name, 1)));
         Assert.Equal(["c"], Names(await repository.GetFilteredAndOrderedDescendinglyAsync(x => x.Size == Size.Large, x => x.Name, 1)));
 
-        Assert.Equal(3, (await repository.GetFieldsAsync(x => x.Name, 1)).Length);
-        Assert.Single(await repository.GetFieldsFilteredAsync(x => x.Name, x => x.Size == Size.Large, 0, 1));
+        Assert.Equal(["d", "a", "c"], await repository.GetFieldsAsync(x => x.Name, 1));
+        Assert.Equal(["d"], await repository.GetFieldsFilteredAsync(x => x.Name, x => x.Size == Size.Large, 0, 1));
         Assert.Equal(["b", "c"], await repository.GetFieldsOrderedAsync(x => x.Name, x => x.Name, 1, 2));
         Assert.Equal(["c", "b"], await repository.GetFieldsOrderedDescendinglyAsync(x => x.Name, x => x.Name, 1, 2));
         Assert.Equal(["d"], await repository.GetFieldsFilteredAndOrderedAsync(x => x.Name, x => x.Size == Size.Large, x => x.Name, 1));

@@ -142,20 +142,16 @@ namespace Melrinix.X.Common.Infrastructure.EFCoreAdapter.Repositories
             CancellationToken cancellationToken = default)
         {
             IQueryable<TEntity> queryable = XDbContext.Set<TEntity>().AsQueryable();
-            if (typeof(TEntity).IsAssignableTo(typeof(IEntity<>)))
+            if (typeof(TEntity).GetInterface(typeof(IEntity<>).FullName!) != null)
             {
                 var parameter = Expression.Parameter(typeof(TEntity), "x");
                 queryable = queryable.OrderBy(Expression.Lambda<Func<TEntity, object>>(
                     Expression.Call(
-                        Expression.Call(
-                            Expression.Call(parameter, typeof(object).GetMethod(nameof(this.GetType))!),
-                            typeof(Type).GetMethod(
-                                nameof(Type.GetProperty),
-                                bindingAttr: BindingFlags.Public | BindingFlags.Instance,
-                                types: [typeof(string)])!,
-                            Expression.Constant("Id")),
-                        typeof(PropertyInfo).GetMethod(nameof(PropertyInfo.GetValue), types: [typeof(object)])!,
-                        parameter),
+                        typeof(EF),
+                        nameof(EF.Property),
+                        [typeof(object)],
+                        parameter,
+                        Expression.Constant("Id")),
                     parameter));
             }
             return queryable
@@ -172,20 +168,16 @@ namespace Melrinix.X.Common.Infrastructure.EFCoreAdapter.Repositories
             CancellationToken cancellationToken = default)
         {
             IQueryable<TEntity> queryable = XDbContext.Set<TEntity>().Where(predicate);
-            if (typeof(TEntity).IsAssignableTo(typeof(IEntity<>)))
+            if (typeof(TEntity).GetInterface(typeof(IEntity<>).FullName!) != null)
             {
                 var parameter = Expression.Parameter(typeof(TEntity), "x");
                 queryable = queryable.OrderBy(Expression.Lambda<Func<TEntity, object>>(
                     Expression.Call(
-                        Expression.Call(
-                            Expression.Call(parameter, typeof(object).GetMethod(nameof(this.GetType))!),
-                            typeof(Type).GetMethod(
-                                nameof(Type.GetProperty),
-                                bindingAttr: BindingFlags.Public | BindingFlags.Instance,
-                                types: [typeof(string)])!,
-                            Expression.Constant("Id")),
-                        typeof(PropertyInfo).GetMethod(nameof(PropertyInfo.GetValue), types: [typeof(object)])!,
-                        parameter),
+                        typeof(EF),
+                        nameof(EF.Property),
+                        [typeof(object)],
+                        parameter,
+                        Expression.Constant("Id")),
                     parameter));
             }
             return queryable
@@ -201,20 +193,16 @@ namespace Melrinix.X.Common.Infrastructure.EFCoreAdapter.Repositories
             int limit = 25,
             CancellationToken cancellationToken = default)
         {
-            if (typeof(TEntity).IsAssignableTo(typeof(IEntity<>)))
+            if (typeof(TEntity).GetInterface(typeof(IEntity<>).FullName!) != null)
             {
                 var parameter = Expression.Parameter(typeof(TEntity), "x");
                 queryable = queryable.OrderBy(Expression.Lambda<Func<TEntity, object>>(
                     Expression.Call(
-                        Expression.Call(
-                            Expression.Call(parameter, typeof(object).GetMethod(nameof(this.GetType))!),
-                            typeof(Type).GetMethod(
-                                nameof(Type.GetProperty),
-                                bindingAttr: BindingFlags.Public | BindingFlags.Instance,
-                                types: [typeof(string)])!,
-                            Expression.Constant("Id")),
-                        typeof(PropertyInfo).GetMethod(nameof(PropertyInfo.GetValue), types: [typeof(object)])!,
-                        parameter),
+                        typeof(EF),
+                        nameof(EF.Property),
+                        [typeof(object)],
+                        parameter,
+                        Expression.Constant("Id")),
                     parameter));
             }
             return queryable.GetSkippedAsync(
@@ -276,20 +264,16 @@ namespace Melrinix.X.Common.Infrastructure.EFCoreAdapter.Repositories
             CancellationToken cancellationToken = default)
         {
             IQueryable<TEntity> queryable = XDbContext.Set<TEntity>().AsQueryable();
-            if (typeof(TEntity).IsAssignableTo(typeof(IEntity<>)))
+            if (typeof(TEntity).GetInterface(typeof(IEntity<>).FullName!) != null)
             {
                 var parameter = Expression.Parameter(typeof(TEntity), "x");
                 queryable = queryable.OrderBy(Expression.Lambda<Func<TEntity, object>>(
                     Expression.Call(
-                        Expression.Call(
-                            Expression.Call(parameter, typeof(object).GetMethod(nameof(this.GetType))!),
-                            typeof(Type).GetMethod(
-                                nameof(Type.GetProperty),
-                                bindingAttr: BindingFlags.Public | BindingFlags.Instance,
-                                types: [typeof(string)])!,
-                            Expression.Constant("Id")),
-                        typeof(PropertyInfo).GetMethod(nameof(PropertyInfo.GetValue), types: [typeof(object)])!,
-                        parameter),
+                        typeof(EF),
+                        nameof(EF.Property),
+                        [typeof(object)],
+                        parameter,
+                        Expression.Constant("Id")),
                     parameter));
             }
             return queryable.Select(selector)
@@ -307,20 +291,16 @@ namespace Melrinix.X.Common.Infrastructure.EFCoreAdapter.Repositories
             CancellationToken cancellationToken = default)
         {
             IQueryable<TEntity> queryable = XDbContext.Set<TEntity>().Where(predicate);
-            if (typeof(TEntity).IsAssignableTo(typeof(IEntity<>)))
+            if (typeof(TEntity).GetInterface(typeof(IEntity<>).FullName!) != null)
             {
                 var parameter = Expression.Parameter(typeof(TEntity), "x");
                 queryable = queryable.OrderBy(Expression.Lambda<Func<TEntity, object>>(
                     Expression.Call(
-                        Expression.Call(
-                            Expression.Call(parameter, typeof(object).GetMethod(nameof(this.GetType))!),
-                            typeof(Type).GetMethod(
-                                nameof(Type.GetProperty),
-                                bindingAttr: BindingFlags.Public | BindingFlags.Instance,
-                                types: [typeof(string)])!,
-                            Expression.Constant("Id")),
-                        typeof(PropertyInfo).GetMethod(nameof(PropertyInfo.GetValue), types: [typeof(object)])!,
-                        parameter),
+                        typeof(EF),
+                        nameof(EF.Property),
+                        [typeof(object)],
+                        parameter,
+                        Expression.Constant("Id")),
                     parameter));
             }
             return queryable.Select(selector)

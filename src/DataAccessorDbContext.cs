@@ -16,8 +16,8 @@ public abstract partial class DataAccessorDbContext
     IDataAccessor
 {
     /// <summary>
-    /// Caches one query object per entity, keyed by the short type name, so two entity types with
-    /// the same name in different namespaces share one entry and the second cast fails.
+    /// Caches one query object per entity, keyed by the full type name, so two entity types with
+    /// the same name in different namespaces each get their own entry.
     /// </summary>
     private readonly Dictionary<string, object> _sets
         = new Dictionary<string, object>();
@@ -43,10 +43,10 @@ public abstract partial class DataAccessorDbContext
         where T : class, IEntity<U>
     {
         var typeName = typeof(T).Name;
-        if (!_sets.TryGetValue(typeName, out object?val))
+        if (!_sets.TryGetValue(typeof(T).FullName!, out object?val))
         {
             val = this.DbSetDataQuery<T, U>(typeName);
-            _sets.Add(typeName, val);
+            _sets.Add(typeof(T).FullName!, val);
         }
         // Throws if a cached entry was built for the same type name with a different id type.
         return (IDataQuery<T, U>)val;

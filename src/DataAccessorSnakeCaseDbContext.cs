@@ -20,8 +20,8 @@ public abstract partial class DataAccessorSnakeCaseDbContext
     IDataAccessor
 {
     /// <summary>
-    /// Keyed by the short type name, so same-named entity types from different namespaces collide
-    /// here and the later cast fails.
+    /// Keyed by the full type name, so same-named entity types from different namespaces each get
+    /// their own entry.
     /// </summary>
     private readonly Dictionary<string, object> _sets
         = new Dictionary<string, object>();
@@ -48,10 +48,10 @@ public abstract partial class DataAccessorSnakeCaseDbContext
         where T : class, IEntity<U>
     {
         var typeName = typeof(T).Name;
-        if (!_sets.TryGetValue(typeName, out object? val))
+        if (!_sets.TryGetValue(typeof(T).FullName!, out object? val))
         {
             val = this.DbSetDataQuery<T, U>(typeName);
-            _sets.Add(typeName, val);
+            _sets.Add(typeof(T).FullName!, val);
         }
         // The cast fails if the cached entry was created with another id type for a type of the
         // same name.

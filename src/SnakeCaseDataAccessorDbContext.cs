@@ -34,9 +34,8 @@ namespace Melrinix.X.Common.Infrastructure.EFCoreAdapter {
       private readonly Dictionary<string, object> _sets = new();
 
       /// <summary>
-      /// Wrappers are cached per context by the entity's short type name, so two entity types with
-      /// the same Name in different namespaces would share one entry and the second cast would
-      /// fail.
+      /// Wrappers are cached per context by the entity's full type name, so two entity types with
+      /// the same Name in different namespaces each get their own entry.
       /// </summary>
       protected IDataQuery<T, U> GetQuery<T, U>()
             where T : class, IEntity<U>
@@ -45,12 +44,12 @@ namespace Melrinix.X.Common.Infrastructure.EFCoreAdapter {
 
             string typeName = typeof(T).Name;
 
-            if (!_sets.TryGetValue(typeName, out object? set))
+            if (!_sets.TryGetValue(typeof(T).FullName!, out object? set))
             {
                 // The wrapper is built once per type name and reused on later calls; the
                 // dictionary is not locked, so concurrent callers on one context can race here.
                 set = DbSetDataQuery<T, U>(typeName);
-                _sets.Add(typeName, set);
+                _sets.Add(typeof(T).FullName!, set);
             }
 
             // The cast throws if a cached entry was stored for the same name with a different key

@@ -66,7 +66,7 @@ namespace Melrinix.X.Common.Infrastructure.EFCoreAdapter {
         /// with its original stack.
         /// </summary>
         public virtual void RunInATransaction(System.Action action) {
-            IDbContextTransaction transaction = Database.BeginTransaction();
+            using IDbContextTransaction transaction = Database.BeginTransaction();
             try {
                 action();
                 transaction.Commit();

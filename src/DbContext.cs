@@ -1,8 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata;
 
-using System.Reflection;
-
 namespace Melrinix.X.Common.Infrastructure.EFCoreAdapter
 {
     public abstract class DbContext : Microsoft.EntityFrameworkCore.DbContext

@@ -3,7 +3,6 @@ using Melrinix.X.Common.Core.DTOs.Queries;
 using Melrinix.X.Common.Core.Entities;
 using Melrinix.X.Common.Core.Repositories;
 using System.Linq.Expressions;
-using System.Reflection;
 
 #if NETSTANDARD2_0
 using System.Linq;

@@ -1,5 +1,4 @@
 using Microsoft.EntityFrameworkCore;
-using Melrinix.X.Common.Core.DTOs;
 using Melrinix.X.Common.Core.DTOs.Queries;
 using Melrinix.X.Common.Core.Entities;
 

@@ -1,7 +1,5 @@
-using Melrinix.X.Common.Core.DTOs.Queries;
 using Melrinix.X.Common.Core.Entities;
 using Melrinix.X.Common.Infrastructure.Data;
-using Melrinix.X.Common.Infrastructure.EFCoreAdapter.Repositories;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
 using System.Collections.Generic;

@@ -2,8 +2,6 @@ using System.Reflection;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
-using Melrinix.X.Common.Core;
-using Melrinix.X.Common.Core.Entities;
 
 namespace Melrinix.X.Common.Infrastructure.EFCoreAdapter;
 

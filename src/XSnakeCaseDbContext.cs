@@ -1,8 +1,4 @@
 using Microsoft.EntityFrameworkCore;
-using System.Linq.Expressions;
-using System.Resources;
-
-using Melrinix.X.Common.Core.Entities;
 
 namespace Melrinix.X.Common.Infrastructure.EFCoreAdapter
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using Microsoft.EntityFrameworkCore;
 using Melrinix.X.Common.Core.Entities;
 using Melrinix.X.Common.Core.Repositories;
 

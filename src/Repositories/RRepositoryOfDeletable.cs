@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Microsoft.EntityFrameworkCore;
 using Melrinix.X.Common.Core.Entities;
 using Melrinix.X.Common.Core.Repositories;
 

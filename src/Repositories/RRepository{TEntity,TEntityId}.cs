@@ -1,4 +1,3 @@
-using Microsoft.EntityFrameworkCore;
 using Melrinix.X.Common.Core.Entities;
 using Melrinix.X.Common.Core.Repositories;
 

@@ -1,6 +1,5 @@
 using System.Linq;
 
-using Melrinix.X.Common.Core;
 using Melrinix.X.Common.Core.Entities;
 
 
